@@ -1,0 +1,18 @@
+using Prism.Mvvm;
+using Prism.Mvvm;
+using WelranixServerAPI;
+using DesktopCore;
+using System.Windows;
+using System.Windows.Controls;
+
+
+namespace AdminMonitor
+{
+    public class LoginServerDataContext : BindableBase
+    {
+        public LoginServerDataContext()
+        {
+
+        }
+    }
+}
