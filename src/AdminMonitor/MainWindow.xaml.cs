@@ -1,6 +1,6 @@
 using AdminMonitor;
-using WelranixServerAPI;
-using WelranixServerAPI.SystemTasks;
+using CarabiServerAPI;
+using CarabiServerAPI.SystemTasks;
 using DesktopCore;
 using System.Windows.Controls;
 using System.Windows;

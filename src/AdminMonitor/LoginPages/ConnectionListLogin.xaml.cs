@@ -3,7 +3,7 @@ using DesktopCore.Config;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
-using WelranixServerAPI;
+using CarabiServerAPI;
 
 namespace AdminMonitor
 {

@@ -1,6 +1,6 @@
 using Prism.Mvvm;
-using WelranixServerAPI;
-using WelranixServerAPI.SystemTasks;
+using CarabiServerAPI;
+using CarabiServerAPI.SystemTasks;
 using DesktopCore;
 using Microsoft.Win32;
 using System.Windows;

@@ -1,6 +1,6 @@
 using Prism.Mvvm;
 using Prism.Mvvm;
-using WelranixServerAPI;
+using CarabiServerAPI;
 using DesktopCore;
 using System.Windows;
 using System.Windows.Controls;

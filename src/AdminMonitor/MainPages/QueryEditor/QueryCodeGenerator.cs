@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WelranixServerAPI.SystemTasks.AdminTasks;
+using CarabiServerAPI.SystemTasks.AdminTasks;
 using Prism.Mvvm;
 
 namespace AdminMonitor.MainPages.QueryEditor

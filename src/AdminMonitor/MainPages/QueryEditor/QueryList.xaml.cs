@@ -1,5 +1,5 @@
-using WelranixServerAPI.SystemTasks;
-using WelranixServerAPI.SystemTasks.AdminTasks;
+using CarabiServerAPI.SystemTasks;
+using CarabiServerAPI.SystemTasks.AdminTasks;
 using DesktopCore;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.TreeList;
