@@ -5,8 +5,6 @@ using DesktopCore;
 using DesktopCore.DataBox;
 using CarabiServerAPI.SystemTasks;
 using CarabiServerAPI.SystemTasks.AdminTasks;
-using CarabiServerAPI.SystemTasks.QTasks;
-using CarabiServerAPI.SystemTasks.QueryTasks;
 using AdminMonitor.MainPages;
 using UserMonitorGUI.ProjectPages.MenuPages;
 using Prism.Commands;

@@ -1,4 +1,3 @@
-using AdminMonitor.MainPages.ServerNavigator;
 using CarabiServerAPI;
 using CarabiServerAPI.SysObjects;
 using CarabiServerAPI.SystemTasks.AdminTasks;

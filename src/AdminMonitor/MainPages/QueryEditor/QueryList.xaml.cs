@@ -12,8 +12,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
-using UserMonitorGUI.Elements;
-using UserMonitorGUI.Query;
 
 namespace AdminMonitor.MainPages
 {

@@ -4,7 +4,6 @@ using Prism.Mvvm;
 using System.Collections.Generic;
 using System.Windows;
 using UserMonitorGUI.ProjectPages.MenuPages;
-using DevExpress.Xpf.Editors.Helpers;
 
 namespace AdminMonitor
 {
