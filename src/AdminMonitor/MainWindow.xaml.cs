@@ -11,7 +11,7 @@ namespace AdminMonitor
 {
     public partial class MainWindow
     {
-        LoginServer pg = new LoginServer();
+        LoginServer pg;
         ConnectionList cl;
         AddConnection aConnection;
         MainPage mPage;
@@ -23,8 +23,6 @@ namespace AdminMonitor
         public MainWindow()
         {
             InitializeComponent();
-            pg.OnEditConnections += ShowConnectionsEdit;
-            pg.OnLogin += Login;
 
             adminLoginListener.OnLogin += AdminLoginListener_OnLogin;
             adminLoginListener.OnLoginError += AdminLoginListener_OnLoginError;
@@ -79,6 +77,10 @@ namespace AdminMonitor
 
         private void toLogin()
         {
+            //Новая страница входа показывает список соединений таким, какой он сейчас
+            pg = new LoginServer();
+            pg.OnEditConnections += ShowConnectionsEdit;
+            pg.OnLogin += Login;
             navTo(pg);
         }
 

@@ -37,6 +37,9 @@ namespace AdminMonitor.Tests
             Assert.Contains("qGetOrderList.AddParamIn('customer',''); //varchar", generator.DelphiCode);
             Assert.Contains("conn.service.StartQuery(\n\t\"GET_ORDER_LIST\"", generator.JavaCode);
             Assert.Contains("\"customer\" => \"\", //varchar", generator.PHPCode);
+            Assert.Equal("conn.service.StartQuery(\n\t\"GET_ORDER_LIST\",\n\t100,\n\tnull,\n\t{\n" +
+                         "\t\t\"customer\": \"\", //varchar\r\n\t\t\"since\": \"\" //date\r\n\t},\n\t\"GET_ORDER_LIST\");",
+                         generator.JavaScriptCode);
             Assert.Contains("\"since\": \"\"", generator.JSONCode);
         }
     }

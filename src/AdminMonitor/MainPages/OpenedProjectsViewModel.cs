@@ -49,7 +49,7 @@ namespace AdminMonitor
 
             private void _ItemCloseCommand()
             {
-                ProjectTabs.RemoveAt(ActiveObjectIndex + 1);
+                ProjectTabs.RemoveAt(ActiveObjectIndex);
             }
 
             public void OpenedProjects(string projectName, string name)

@@ -110,6 +110,31 @@ namespace AdminMonitor.MainPages.QueryEditor
 "\t\"{0}\");", queryName, paramsStr);
         }
 
+        private string generateJavaScriptCode(string queryName, List<EditorQueryParam> paramlist)
+        {
+            string paramsStr = "";
+            foreach (var item in paramlist)
+            {
+                paramsStr +=
+                    "\t\t" +
+                    string.Format("\"{0}\": \"\", //{1}", item.ParamName, item.ParamType) +
+                            "\r\n";
+            }
+            if (paramsStr.Length > 0)
+            {
+                int index = paramsStr.LastIndexOf(",");
+                paramsStr = paramsStr.Substring(0, index) + paramsStr.Substring(index + 1, paramsStr.Length - index - 1);
+            }
+            return string.Format(
+"conn.service.StartQuery(\n" +
+"\t\"{0}\",\n" +
+"\t100,\n" +
+"\tnull,\n" +
+"\t{{\n" +
+"{1}\t}},\n" +
+"\t\"{0}\");", queryName, paramsStr);
+        }
+
         private string generateDelphiCode(string queryName, List<EditorQueryParam> paramlist)
         {
             string queryNameMod = "";
@@ -188,6 +213,7 @@ namespace AdminMonitor.MainPages.QueryEditor
         {
             SharpCode = generateSharpCode(QueryName, paramlist);
             JavaCode = generateJavaCode(QueryName, paramlist);
+            JavaScriptCode = generateJavaScriptCode(QueryName, paramlist);
             DelphiCode = generateDelphiCode(QueryName, paramlist);
             PHPCode = generatePHPCode(QueryName, paramlist);
             JSONCode= generateJSONCode(QueryName, paramlist);

@@ -214,6 +214,11 @@ namespace AdminMonitor.MainPages
                 {
                     this.buildNode(child, category_node.Items);
                 }
+
+                foreach (var qItem in this.GetQueryList(category_node.category_id))
+                {
+                    category_node.Items.Add(qItem);
+                }
             }
         }
 
