@@ -135,6 +135,7 @@ namespace AdminMonitor.MainPages.QueryEditor
             requestListener.OnTaskStart += new CarabiServerAPI.SystemTasks.TaskListener.TaskContainer(RequestTaskStart);
             requestListener.OnTaskFinished += new CarabiServerAPI.SystemTasks.TaskListener.TaskContainer(RequestFinished);
             requestListener.OnTaskError += SetQueryListener_OnTaskError;
+            setQueryListener.OnTaskError += SetQueryListener_OnTaskError;
 
             tcSourceCode.DataContext = queryCodeGenerator;
 
@@ -371,7 +372,9 @@ namespace AdminMonitor.MainPages.QueryEditor
 
             MainGrid.IsEnabled = false;
 
+            setQueryListener.OnQueryTaskSuccess -= SetQueryListener_OnQueryTaskSuccess;
             setQueryListener.OnQueryTaskSuccess += SetQueryListener_OnQueryTaskSuccess;
+            setQueryListener.OnTaskFinished -= SetQueryListener_OnTaskFinished;
             setQueryListener.OnTaskFinished += SetQueryListener_OnTaskFinished;
 
             CoreService.StartAdminTask(
