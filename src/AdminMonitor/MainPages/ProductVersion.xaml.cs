@@ -200,12 +200,21 @@ namespace AdminMonitor.MainPages
         private void DeleteProductListener_OnTaskSuccess(TaskResponse taskResponse)
         {
             productListVM.ListItems.Remove(EditableItem);
+            if (EditableItem != null)
+                foreach (DataRow row in projDT.Select($"product_version_id = '{EditableItem.ProductVersionID}'"))
+                    projDT.Rows.Remove(row);
             EditableItem = null;
         }
 
         private void btApplyProd_Click(object sender, RoutedEventArgs e)
         {
-            CoreService.StartAdminTask(new SetProductTask(EditableItem.ProductVersionID, int.Parse(ProductID.Text), VersionName.Text,
+            int productID;
+            if (!int.TryParse(ProductID.Text, out productID))
+            {
+                MessageBox.Show("Номер продукта должен быть целым числом", "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
+            CoreService.StartAdminTask(new SetProductTask(EditableItem.ProductVersionID, productID, VersionName.Text,
                                                           Description.Text, DownloadURL.Text,
                                                           setProductListener));
 
@@ -239,7 +248,7 @@ namespace AdminMonitor.MainPages
         /// <summary>
         /// Экранирование строки для шаблона LIKE в фильтре DataView
         /// </summary>
-        private static string EscapeFilterValue(string value)
+        internal static string EscapeFilterValue(string value)
         {
             if (value == null)
                 return "";

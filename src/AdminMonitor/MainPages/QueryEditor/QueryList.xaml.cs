@@ -127,7 +127,7 @@ namespace AdminMonitor.MainPages
         {
             this.category_loading = false;
 
-            this.setLoadingDisplay(this.category_loading && this.list_loading);
+            this.setLoadingDisplay(this.category_loading || this.list_loading);
         }
 
         private void QueryListener_OnTaskStart1()
@@ -141,13 +141,13 @@ namespace AdminMonitor.MainPages
         private void QueryListener_OnTaskFinished()
         {
             this.list_loading = false;
-            this.setLoadingDisplay(this.category_loading && this.list_loading);
+            this.setLoadingDisplay(this.category_loading || this.list_loading);
         }
 
         private void UploadQueriesFinished()
         {
             this.list_loading = false;
-            this.setLoadingDisplay(this.category_loading && this.list_loading);
+            this.setLoadingDisplay(this.category_loading || this.list_loading);
             CoreService.StartAdminTask(new QueryListFull(QueryListener));
         }
 
@@ -250,7 +250,7 @@ namespace AdminMonitor.MainPages
         {
             List<QueryTreeItem> items = new List<QueryTreeItem>();
             DataView dv = new DataView(dt);
-            s = s.Replace("'", "''").Trim();
+            s = ProductVersion.EscapeFilterValue(s.Trim());
             dv.RowFilter = string.Format("(sysname Like '%{0}%') or (name Like '%{0}%')", s);
             foreach (DataRowView item in dv)
             {
@@ -273,6 +273,7 @@ namespace AdminMonitor.MainPages
 
             JArray QueryList = JArray.Parse(JObject.Parse(list)["Queries"].ToString());
             this.dt.Clear();
+            this.queryItems.Clear();
 
             foreach (JObject query in QueryList.Children<JObject>())
             {
@@ -341,7 +342,7 @@ namespace AdminMonitor.MainPages
 
         private void Qe_OnSave(QueryListItem queryListItem, QueryCategoryItem Category, bool isNew)
         {
-            if (Category == null)
+            if (Category == null && isNew)
                 return;
 
             if (isNew)
@@ -371,7 +372,7 @@ namespace AdminMonitor.MainPages
             }
 
           
-            if (searchMode)
+            if (searchMode || Category == null)
                 return;
 
             foreach (QueryTreeItem item in Category.Items)
@@ -438,7 +439,7 @@ namespace AdminMonitor.MainPages
         {
 
             QueryCategoryItem category = null;
-            var _item = tcCategory.FocusedNode.Content as QueryTreeItem;
+            var _item = tcCategory.FocusedNode?.Content as QueryTreeItem;
 
             if (_item is QueryCategoryItem)
             {
@@ -493,7 +494,7 @@ namespace AdminMonitor.MainPages
             this.setLoadingDisplay(true);
             string cat_name = this.CategoryTextBox.Text;
             int parent_id = -1;
-            if (tcCategory.FocusedNode.Content != null)
+            if (tcCategory.FocusedNode?.Content != null)
             {
                 var _item = tcCategory.FocusedNode.Content as QueryTreeItem;
 
@@ -513,8 +514,9 @@ namespace AdminMonitor.MainPages
             {
                
 
+                    CoreService.StartAdminTask(new QueryCategoryTask(categoryListener));
                     QueryCategoryItem category = null;
-                var _item2 = tcCategory.FocusedNode.Content as QueryTreeItem;
+                var _item2 = tcCategory.FocusedNode?.Content as QueryTreeItem;
 
                 if (_item2 is QueryCategoryItem)
                 {
@@ -606,7 +608,21 @@ namespace AdminMonitor.MainPages
 
             if (ofd.ShowDialog() == false)
                 return;
-            JObject list = JObject.Parse(System.IO.File.ReadAllText(ofd.FileName));
+            JObject list;
+            try
+            {
+                list = JObject.Parse(System.IO.File.ReadAllText(ofd.FileName));
+            }
+            catch (Newtonsoft.Json.JsonReaderException ex)
+            {
+                UploadQueriesError(TaskErrorReason.Refused, ex.Message);
+                return;
+            }
+            if (list["children"] == null)
+            {
+                UploadQueriesError(TaskErrorReason.Refused, "В файле нет списка запросов children");
+                return;
+            }
             CoreService.StartAdminTask(new AdminSetQueryStructure(list["children"].ToString(), uploadQueriesListener));
 
 
