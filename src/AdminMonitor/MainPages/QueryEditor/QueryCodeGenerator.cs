@@ -141,7 +141,7 @@ namespace AdminMonitor.MainPages.QueryEditor
 
             if (queryName.IndexOf("_")>0)
             {
-                string [] words = queryName.Split('_');
+                string [] words = queryName.Split('_', StringSplitOptions.RemoveEmptyEntries);
                 foreach (var item in words)
                 {
                     string word = item.ToLower();
