@@ -49,6 +49,7 @@ namespace AdminMonitor
             {
                 listLoginViewModel.Login = rootUserKey.GetValue("login").ToString();
             }
+            rootUserKey.Dispose();
 
             if (!string.IsNullOrEmpty(listLoginViewModel.Login))
             {
@@ -71,9 +72,10 @@ namespace AdminMonitor
             RegistryKey rootUserKey = k.OpenSubKey(name, true);
             if (rootUserKey == null)
             {
-                k.CreateSubKey(name);
+                k.CreateSubKey(name).Dispose();
                 rootUserKey = k.OpenSubKey(name, true);
             }
+            k.Dispose();
 
             return rootUserKey;
         }
@@ -85,6 +87,7 @@ namespace AdminMonitor
             rootUserKey = OpenKey(rootUserKey, "WELRANIX");
             rootUserKey = OpenKey(rootUserKey, "Monitor8");
             rootUserKey.SetValue("login", listLoginViewModel.Login ?? "");
+            rootUserKey.Dispose();
             var active = CoreService.aConfig.GetActive();
             if (active != null)
                 OnLogin?.Invoke(listLoginViewModel.Login, PasswordBox.Password, active.ConnectionAddress);
