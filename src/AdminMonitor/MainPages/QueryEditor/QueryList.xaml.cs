@@ -65,7 +65,7 @@ namespace AdminMonitor.MainPages
 
 
             categoryListener.OnQueryTaskSuccess += CategoryListener_OnQueryTaskSuccess;
-            this.categoryListener.OnTaskStart += QueryListener_OnTaskStart1;
+            this.categoryListener.OnTaskStart += CategoryListener_OnTaskStart;
             this.categoryListener.OnTaskFinished += CategoryListener_OnTaskFinished;
 
             this.QueryListener.OnQueryTaskSuccess += new QueryTaskListener.QueryTaskSuccessed(QueryListener_OnQueryTaskSuccess);
@@ -130,7 +130,7 @@ namespace AdminMonitor.MainPages
             this.setLoadingDisplay(this.category_loading || this.list_loading);
         }
 
-        private void QueryListener_OnTaskStart1()
+        private void CategoryListener_OnTaskStart()
         {
             this.category_loading = true;
 
