@@ -132,8 +132,8 @@ namespace AdminMonitor.MainPages.QueryEditor
             InitializeComponent();
 
             requestListener.OnQueryTaskSuccess += RequestListener_OnQueryTaskSuccess;
-            requestListener.OnTaskStart += new CarabiServerAPI.SystemTasks.TaskListener.TaskContainer(RequestTaskStart);
-            requestListener.OnTaskFinished += new CarabiServerAPI.SystemTasks.TaskListener.TaskContainer(RequestFinished);
+            requestListener.OnTaskStart += RequestTaskStart;
+            requestListener.OnTaskFinished += RequestFinished;
             requestListener.OnTaskError += SetQueryListener_OnTaskError;
             setQueryListener.OnTaskError += SetQueryListener_OnTaskError;
 

@@ -68,11 +68,11 @@ namespace AdminMonitor.MainPages
             this.categoryListener.OnTaskStart += CategoryListener_OnTaskStart;
             this.categoryListener.OnTaskFinished += CategoryListener_OnTaskFinished;
 
-            this.QueryListener.OnQueryTaskSuccess += new QueryTaskListener.QueryTaskSuccessed(QueryListener_OnQueryTaskSuccess);
-            this.QueryListener.OnTaskStart += new TaskListener.TaskContainer(QueryListener_OnTaskStart);
-            this.QueryListener.OnTaskFinished += new TaskListener.TaskContainer(QueryListener_OnTaskFinished);
+            this.QueryListener.OnQueryTaskSuccess += QueryListener_OnQueryTaskSuccess;
+            this.QueryListener.OnTaskStart += QueryListener_OnTaskStart;
+            this.QueryListener.OnTaskFinished += QueryListener_OnTaskFinished;
 
-            this.QueryListListener.OnQueryTaskSuccess += new QueryTaskListener.QueryTaskSuccessed(QueryListListener_OnQueryTaskSuccess);
+            this.QueryListListener.OnQueryTaskSuccess += QueryListListener_OnQueryTaskSuccess;
 
 
             CategoryNameCLN.SortOrder = DevExpress.Data.ColumnSortOrder.Ascending;
